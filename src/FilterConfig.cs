@@ -1,5 +1,6 @@
 using System.Web;
 using System.Web.Mvc;
+using MVCMongo.Code.Filters;
 
 namespace MVCMongo
 {
@@ -9,6 +10,7 @@ namespace MVCMongo
         {
             // Shows the shared Error view for unhandled exceptions when custom errors are on.
             filters.Add(new HandleErrorAttribute());
+            filters.Add(new CanonicalUrlHttpsFilter());
         }
     }
 }

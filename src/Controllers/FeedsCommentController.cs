@@ -6,13 +6,11 @@ using System.Net.Http;
 using System.Web.Http;
 using MVCMongo.Entities;
 using MVCMongo.Models;
-using MongoDB.Driver.Builders;
 using System.Configuration;
 using DataMongo;
 using MVCMongo.Services;
 using WebMatrix.WebData;
 using System.Web;
-using ExtendedMongoMembership.Entities;
 
 namespace MVCMongo.Controllers
 {

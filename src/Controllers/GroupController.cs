@@ -4,8 +4,6 @@ using MVCMongo.Code;
 using MVCMongo.Code.LongPolling.Chat;
 using MVCMongo.Code.SignalR;
 using MVCMongo.Entities;
-using MVCMongo.Models.Adapters;
-using MVCMongo.Repositorys;
 using MVCMongo.Services;
 using MVCMongo.ViewModel;
 using System;

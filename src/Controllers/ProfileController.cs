@@ -13,7 +13,6 @@ namespace MVCMongo.Controllers
 
     using DataMongo;
 
-    using ExtendedMongoMembership.Entities;
 
     using HtmlAgilityPack;
 

@@ -9,7 +9,6 @@ using System.Linq.Expressions;
 using DataMongo;
 using MongoDB.Bson;
 using MongoDB.Driver;
-using MongoDB.Driver.Builders;
 using MVCMongo.Entities;
 using WebMatrix.WebData;
 using MVCMongo.ViewModel.Submit;

@@ -1,0 +1,86 @@
+using System.Configuration;
+using System.Linq;
+using MongoDB.Bson;
+using MongoDB.Bson.Serialization;
+using MongoDB.Bson.Serialization.Conventions;
+using MongoDB.Driver;
+
+namespace DataMongo
+{
+    /// <summary>
+    /// Reads and writes the documents of one collection of the database that the MongoDB
+    /// connection string of the configuration names.
+    /// </summary>
+    public class RepositoryBaseMongo
+    {
+        private static readonly object clientLock = new object();
+        private static MongoClient client;
+        private static string clientUrl;
+        private readonly string collectionName;
+        private readonly IMongoDatabase database;
+
+        static RepositoryBaseMongo()
+        {
+            ConventionRegistry.Register("IgnoreExtraElements", new ConventionPack { new IgnoreExtraElementsConvention(true) }, t => true);
+        }
+
+        public RepositoryBaseMongo(string collectionName)
+        {
+            string connectionString = ConfigurationManager.ConnectionStrings["MongoDB"].ConnectionString;
+            lock (clientLock)
+            {
+                if (client == null || clientUrl != connectionString)
+                {
+                    client = new MongoClient(connectionString);
+                    clientUrl = connectionString;
+                }
+                this.database = client.GetDatabase(MongoUrl.Create(connectionString).DatabaseName);
+            }
+            this.collectionName = collectionName;
+        }
+
+        /// <summary>
+        /// Every document of the collection, queried in memory.
+        /// </summary>
+        public IQueryable<T> GetAll<T>()
+        {
+            return Collection<T>().Find(FilterDefinition<T>.Empty).ToList().AsQueryable();
+        }
+
+        /// <summary>
+        /// Inserts an entity whose _id is empty, and replaces the document with its _id otherwise.
+        /// </summary>
+        public void InsertOrUpdate<T>(T entity)
+        {
+            ObjectId id = IdOf(entity);
+            if (id == ObjectId.Empty)
+            {
+                Collection<T>().InsertOne(entity);
+            }
+            else
+            {
+                Collection<T>().ReplaceOne(Builders<T>.Filter.Eq("_id", id), entity, new ReplaceOptions { IsUpsert = true });
+            }
+        }
+
+        public void Delete<T>(ObjectId id)
+        {
+            Collection<T>().DeleteOne(Builders<T>.Filter.Eq("_id", id));
+        }
+
+        public void Delete<T>(T entity)
+        {
+            Delete<T>(IdOf(entity));
+        }
+
+        private IMongoCollection<T> Collection<T>()
+        {
+            return this.database.GetCollection<T>(this.collectionName);
+        }
+
+        private static ObjectId IdOf<T>(T entity)
+        {
+            return (ObjectId)BsonClassMap.LookupClassMap(typeof(T)).IdMemberMap.Getter(entity);
+        }
+    }
+}
