@@ -39,7 +39,7 @@ start() {
     local mongo_port fastcgi_port=$((port + 1000))
     mongo_port=$(sed -n 's|.*mongodb://127.0.0.1:\([0-9]*\)/.*|\1|p' src/Web.config)
     stop_all
-    mkdir -p "$run" "$data"
+    mkdir -p "$run" "$data" src/Content/UserProfile/User
     nohup dotnet build/mongo/MongoServer.dll "$mongo_port" "$data" >"$run/mongo.log" 2>&1 &
     echo $! >"$run/mongo.pid"
     MONO_IOMAP=all nohup fastcgi-mono-server4 /applications=/:"$root/src" /socket=tcp:127.0.0.1:$fastcgi_port \
@@ -61,7 +61,6 @@ start() {
 stop_all() {
     [[ -f $run/nginx.pid ]] && kill "$(cat "$run/nginx.pid")" 2>/dev/null || true
     for name in mono mongo; do
-        [[ -f $run/$name.pid ]] && pkill -P "$(cat "$run/$name.pid")" 2>/dev/null; 
         [[ -f $run/$name.pid ]] && kill "$(cat "$run/$name.pid")" 2>/dev/null || true
         rm -f "$run/$name.pid"
     done

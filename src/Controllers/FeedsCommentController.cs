@@ -42,8 +42,8 @@ namespace MVCMongo.Controllers
             }
             if (feedtype == 3)
             {
-                // This ordering by views is lost below, because every branch is reordered by
-                // FeedPostId descending.
+                // Ordered by views here; the reorder below keeps views first for this type and
+                // orders equal views by FeedPostId descending.
                 posts = Postconnection.GetAll<FeedPost>().OrderByDescending(x => x.NumberofViews).ToList();
             }
             if (feedtype == 4)
@@ -58,7 +58,7 @@ namespace MVCMongo.Controllers
             // Sorting, the comment join and the per-item UtilityService calls run for every post,
             // and only then are 30 kept. Moving the Take earlier would cut the work without
             // changing the output.
-            var resultList = posts.OrderByDescending(feed => feed.FeedPostId).Select(feed =>
+            var resultList = posts.OrderByDescending(feed => feedtype == 3 ? feed.NumberofViews : 0).ThenByDescending(feed => feed.FeedPostId).Select(feed =>
                 new
                 {
                     ImageURL1 = ConfigurationManager.AppSettings["ImageLinkUrl"] + feed.ImageURL1,

@@ -37,7 +37,7 @@ namespace MVCMongo.Controllers
                 if (!ChatHub.IsUserRegistered(chatUserModel))
                 {
                     ChatHelper.RemoveCookie(Response);
-                    return RedirectToAction("Group");
+                    return RedirectToAction("Group", new { groupId });
                 }
             }
             ProfileIndexViewModel model = new ProfileIndexViewModel();
@@ -213,7 +213,7 @@ namespace MVCMongo.Controllers
                 group = Grouplist[0];
             }
             repostiory.Delete<Group>(group._id);
-            return RedirectToAction("Group");
+            return RedirectToAction("Index");
         }
 
     }

@@ -106,6 +106,7 @@ namespace MVCMongo.Controllers
             FeedPost objFeedPost = new FeedPost();
             objFeedPost.Tags = model.Tag;
             objFeedPost.Title = model.Title;
+            objFeedPost.SourceLink = model.Url;
             objFeedPost.ShortDescription = model.Description;
             objFeedPost.PostType = "submit";
             objFeedPost.PostByUserId = WebSecurity.CurrentUserId;
@@ -259,6 +260,7 @@ namespace MVCMongo.Controllers
             FeedPost objFeedPost = new FeedPost();
             objFeedPost.Tags = model.Tag;
             objFeedPost.Title = model.Title;
+            objFeedPost.SourceLink = model.Url;
             objFeedPost.ShortDescription = model.Description;
             objFeedPost.PostType = "submitUrl";
             objFeedPost.PostByUserId = WebSecurity.CurrentUserId;
