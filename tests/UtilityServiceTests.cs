@@ -1,0 +1,77 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using MVCMongo.Services;
+using Xunit;
+
+namespace MVCMongo.Tests
+{
+    public class UtilityServiceTests
+    {
+        [Fact]
+        public void FeedImageNamesKeepOnlyLettersDigitsAndUnderscoresWithDashesForSpacesAndDots()
+        {
+            Assert.Equal("Mars-rover_2-lands-today", UtilityService.RemoveSpecialCharacters("Mars rover_2 lands: today!"));
+            Assert.Equal("v1-2-final", UtilityService.RemoveSpecialCharacters("v1.2 final"));
+        }
+
+        [Fact]
+        public void AnArticleImageIsTheFirstAbsoluteJpgInAnImageFolder()
+        {
+            using (var site = new PageServer(
+                "<img src=\"/images/relative.jpg\"><img src=\"http://127.0.0.1/ads/banner.jpg\">" +
+                "<img src='http://127.0.0.1/images/logo.png'><img src=http://127.0.0.1/images/Article.JPG>"))
+            {
+                Assert.Equal("http://127.0.0.1/images/article.jpg", UtilityService.GetImageUrlFromSite(site.Address));
+            }
+            using (var site = new PageServer("<img src=\"http://127.0.0.1/other/photo.jpg\">"))
+            {
+                Assert.Null(UtilityService.GetImageUrlFromSite(site.Address));
+            }
+        }
+    }
+
+    /// <summary>
+    /// Serves one HTML page on a free loopback port.
+    /// </summary>
+    public sealed class PageServer : IDisposable
+    {
+        private readonly HttpListener listener = new HttpListener();
+
+        public PageServer(string body)
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            this.Address = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
+            probe.Stop();
+            this.listener.Prefixes.Add(this.Address);
+            this.listener.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        HttpListenerContext context = this.listener.GetContext();
+                        byte[] bytes = Encoding.UTF8.GetBytes(body);
+                        context.Response.ContentType = "text/html";
+                        context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                        context.Response.Close();
+                    }
+                }
+                catch (Exception)
+                {
+                }
+            }) { IsBackground = true }.Start();
+        }
+
+        public string Address { get; private set; }
+
+        public void Dispose()
+        {
+            this.listener.Close();
+        }
+    }
+}
