@@ -48,7 +48,7 @@ start() {
     sed -e "s|@PORT@|$port|; s|@FASTCGI@|$fastcgi_port|; s|@RUN@|$run|g; s|@SRC@|$root/src|" nginx.conf >"$run/nginx.conf"
     nginx -c "$run/nginx.conf" -p "$run"
     for _ in $(seq 120); do
-        if curl -s -o /dev/null "http://127.0.0.1:$port/Account/Login"; then
+        if curl -sf -o /dev/null "http://127.0.0.1:$port/Account/Login"; then
             echo "The site is at http://127.0.0.1:$port/"
             return 0
         fi

@@ -42,10 +42,8 @@ namespace MVCMongo.Tests
 
         public PageServer(string body)
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            this.Address = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
-            probe.Stop();
+            this.Address = "http://127.0.0.1:" + NextPort + "/";
+            NextPort = FreePort();
             this.listener.Prefixes.Add(this.Address);
             this.listener.Start();
             new Thread(() =>
@@ -67,7 +65,21 @@ namespace MVCMongo.Tests
             }) { IsBackground = true }.Start();
         }
 
+        /// <summary>
+        /// The port that the next server takes, so that a page can name its own address.
+        /// </summary>
+        public static int NextPort { get; private set; } = FreePort();
+
         public string Address { get; private set; }
+
+        private static int FreePort()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
 
         public void Dispose()
         {
