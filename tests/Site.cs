@@ -123,15 +123,9 @@ namespace MVCMongo.Tests
             return this.Submit("/Account/Register", "/Account/Register", "UserName", userName, "Password", "secret", "FirstName", firstName, "LastName", lastName);
         }
 
-        public void Remove(string cookieName)
+        public string CookieValue(string name)
         {
-            foreach (Cookie cookie in this.cookies.GetCookies(new Uri(SiteFixture.Address)))
-            {
-                if (cookie.Name == cookieName)
-                {
-                    cookie.Expired = true;
-                }
-            }
+            return this.cookies.GetCookies(new Uri(SiteFixture.Address))[name].Value;
         }
 
         public void SetCookie(string name, string value)

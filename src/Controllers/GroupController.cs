@@ -213,7 +213,7 @@ namespace MVCMongo.Controllers
                 group = Grouplist[0];
             }
             repostiory.Delete<Group>(group._id);
-            return RedirectToAction("Index");
+            return RedirectToAction("Index", "Profile");
         }
 
     }
