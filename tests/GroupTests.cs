@@ -30,23 +30,23 @@ namespace MVCMongo.Tests
             Assert.Contains("/Group/GroupDelete/" + groupId, page);
             Assert.DoesNotContain("GroupDelete", hank.Get("/Group/Group?groupId=" + groupId));
 
-            gina.PostJson("/api/GroupWallPost", "{\"Post\":{\"GroupId\":" + groupId + ",\"Message\":\"Trail at nine\"},\"Source\":\"p\"}");
+            string answer = gina.PostJson("/api/GroupWallPost", "{\"Post\":{\"GroupId\":" + groupId + ",\"Message\":\"Trail at nine\"},\"Source\":\"p\"}");
             Assert.Equal(201, (int)gina.Response.StatusCode);
-            Assert.Contains("\"post\":\"Trail at nine\"", gina.Response.Content.ReadAsStringAsync().Result);
-            Assert.Contains("\"fullname\":\"Gina Rowe\"", gina.Response.Content.ReadAsStringAsync().Result);
+            Assert.Contains("\"post\":\"Trail at nine\"", answer);
+            Assert.Contains("\"fullname\":\"Gina Rowe\"", answer);
             using (var site = new PageServer("image"))
             {
-                gina.PostJson("/api/GroupWallPost", "{\"Post\":{\"GroupId\":" + groupId + ",\"Message\":\"Look\"},\"Source\":\"s\"," +
+                answer = gina.PostJson("/api/GroupWallPost", "{\"Post\":{\"GroupId\":" + groupId + ",\"Message\":\"Look\"},\"Source\":\"s\"," +
                     "\"FeedSourceDetail\":{\"Title\":\"Peak view\",\"Body\":\"b\",\"ImageUrl\":\"" + site.Address + "peak.jpg\",\"Embed\":\"" + site.Address + "embed/x\"}}");
             }
-            int postId = int.Parse(Regex.Match(gina.Response.Content.ReadAsStringAsync().Result, "\"postId\":(\\d+)").Groups[1].Value);
+            int postId = int.Parse(Regex.Match(answer, "\"postId\":(\\d+)").Groups[1].Value);
             gina.Get("/Content/UserProfile/PostShareImage/Peak-view.jpg");
             Assert.Equal(200, (int)gina.Response.StatusCode);
 
-            hank.Post("/api/Comment", "PostId", postId.ToString(), "Message", "Nice");
+            answer = hank.Post("/api/Comment", "PostId", postId.ToString(), "Message", "Nice");
             Assert.Equal(201, (int)hank.Response.StatusCode);
             Assert.NotNull(hank.Response.Headers.Location);
-            Assert.Contains("\"CommentedByAvatar\":\"Hank Vale\"", hank.Response.Content.ReadAsStringAsync().Result);
+            Assert.Contains("\"CommentedByAvatar\":\"Hank Vale\"", answer);
 
             hank.SetCookie("chatjs", "%7b%22Id%22%3a123456%7d");
             hank.Get("/Group/Group?groupId=" + groupId);

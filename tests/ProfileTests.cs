@@ -88,6 +88,7 @@ namespace MVCMongo.Tests
             {
                 string preview = ines.Post("/Profile/StreamData", "url", site.Address + "watch?v=abc12");
                 Assert.Contains("\"title\":\"Tide tables\"", preview);
+                Assert.Contains("\"body\":\"\\u003ca href=\\u0027" + site.Address + "watch?v=abc12\\u0027", preview);
                 Assert.Contains("High water at noon.", preview);
                 Assert.Contains("\"imageUrl\":\"https://img.youtube.com/vi/abc12/default.jpg\"", preview);
                 Assert.Contains("\"videourl\":\"" + site.Address + "embed/abc12\"", preview);

@@ -546,11 +546,11 @@ namespace MVCMongo.Controllers
         {
             string sharethis = "share this";
             string title = "";                    
-            if (this.Request.Params[0] == null)
+            if (url == null)
             {
                 return this.Content(null);
             }
-            var bodyHtml = this.Request.Params[0];
+            var bodyHtml = url;
             if (!bodyHtml.Contains("http://") && !bodyHtml.Contains("https://"))
             {
                 bodyHtml = "http://" + bodyHtml;

@@ -13,16 +13,11 @@ namespace MVCMongo.Models
         public string Password { get; set; }
     }
 
-    public class RegisterModel
+    /// <summary>
+    /// A new account: its sign-in and the names its profile starts with.
+    /// </summary>
+    public class RegisterModel : LoginModel
     {
-        [Required]
-        [Display(Name = "User name")]
-        public string UserName { get; set; }
-
-        [Required]
-        [DataType(DataType.Password)]
-        public string Password { get; set; }
-
         [Display(Name = "First name")]
         public string FirstName { get; set; }
 
