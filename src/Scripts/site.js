@@ -15,7 +15,7 @@ function loadFeeds(feedtype, categoryId) {
             list.append($('<div class="feed">').attr('data-id', p.FeedPostId).append(
                 $('<img alt="">').attr('src', p.ImageURL1),
                 $('<h3>').append($('<a>').attr('href', p.URL).text(p.Title)),
-                $('<p class="meta">').text(p.Source + ' - ' + p.PublishDate),
+                $('<p class="meta">').text([p.Source, p.PublishDate].filter(Boolean).join(' - ')),
                 $('<p>').text(p.ShortDescription),
                 $('<span class="like">').append($('<span class="like-count">').text(p.LikeCount), ' ',
                     $('<a href="#" class="like-link">').attr('data-feed', p.FeedPostId).text(p.IsLiked)),
