@@ -42,6 +42,13 @@ start() {
     mkdir -p "$run" "$data" src/Content/UserProfile/User
     nohup dotnet build/mongo/MongoServer.dll "$mongo_port" "$data" >"$run/mongo.log" 2>&1 &
     echo $! >"$run/mongo.pid"
+    until grep -q listening "$run/mongo.log"; do
+        if ! kill -0 "$(cat "$run/mongo.pid")" 2>/dev/null; then
+            echo "The MongoDB stand-in did not start (is port $mongo_port taken?); see $run/mongo.log" >&2
+            return 1
+        fi
+        sleep 0.2
+    done
     MONO_IOMAP=all nohup fastcgi-mono-server4 /applications=/:"$root/src" /socket=tcp:127.0.0.1:$fastcgi_port \
         >"$run/mono.log" 2>&1 &
     echo $! >"$run/mono.pid"
