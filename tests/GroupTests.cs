@@ -53,6 +53,8 @@ namespace MVCMongo.Tests
             Assert.Equal(200, (int)hank.Response.StatusCode);
             hank.Get("/Group/RemoveGroup?groupId=" + groupId);
             Assert.Contains("(1 members)", gina.Get("/Group/Index"));
+            Assert.Contains("<option value=\"" + hankId + "\">Hank Vale</option>", gina.Get("/Group/Group?groupId=" + groupId));
+            Assert.Contains("<li>Hank Vale </li>", gina.Post("/Group/AddGroupMember", "GroupId", groupId.ToString(), "member", hankId.ToString()));
 
             gina.Get("/Group/GroupDelete/" + groupId);
             Assert.Equal("/Profile", gina.Path);
