@@ -13,9 +13,6 @@ namespace DataMongo
     /// </summary>
     public class RepositoryBaseMongo
     {
-        private static readonly object clientLock = new object();
-        private static MongoClient client;
-        private static string clientUrl;
         private readonly string collectionName;
         private readonly IMongoDatabase database;
 
@@ -26,16 +23,9 @@ namespace DataMongo
 
         public RepositoryBaseMongo(string collectionName)
         {
-            string connectionString = ConfigurationManager.ConnectionStrings["MongoDB"].ConnectionString;
-            lock (clientLock)
-            {
-                if (client == null || clientUrl != connectionString)
-                {
-                    client = new MongoClient(connectionString);
-                    clientUrl = connectionString;
-                }
-                this.database = client.GetDatabase(MongoUrl.Create(connectionString).DatabaseName);
-            }
+            var url = MongoUrl.Create(ConfigurationManager.ConnectionStrings["MongoDB"].ConnectionString);
+            // Clients with the same settings share one connection pool inside the driver.
+            this.database = new MongoClient(url).GetDatabase(url.DatabaseName);
             this.collectionName = collectionName;
         }
 
