@@ -66,9 +66,12 @@ start() {
 }
 
 stop_all() {
-    [[ -f $run/nginx.pid ]] && kill "$(cat "$run/nginx.pid")" 2>/dev/null || true
-    for name in mono mongo; do
-        [[ -f $run/$name.pid ]] && kill "$(cat "$run/$name.pid")" 2>/dev/null || true
+    local pid
+    for name in nginx mono mongo; do
+        pid=$(cat "$run/$name.pid" 2>/dev/null) || continue
+        kill "$pid" 2>/dev/null || true
+        # Wait until it has exited, so that its port is free (a zombie has exited too).
+        while [[ $(cut -d' ' -f3 "/proc/$pid/stat" 2>/dev/null || echo Z) != Z ]]; do sleep 0.2; done
         rm -f "$run/$name.pid"
     done
 }

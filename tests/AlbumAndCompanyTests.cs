@@ -28,6 +28,7 @@ namespace MVCMongo.Tests
 
             string albums = ivy.Post("/Album/AlbumAdd", "Name", "Beach", "picture", first, "picture", second);
             ivy.Post("/Album/AlbumAdd", "Name", "Empty", "picture", "");
+            Assert.Equal("200 /Album/Album", (int)ivy.Response.StatusCode + " " + ivy.Path);
             int albumId = int.Parse(Regex.Match(albums, "/Album/AlbumDetails/(\\d+)\">Beach").Groups[1].Value);
             Assert.Contains("/Content/UserProfile/UserUploadedPic/Albums/" + albumId + "/" + second, albums);
             Assert.Contains(">Empty</a>", ivy.Get("/Album/Album"));
@@ -37,6 +38,7 @@ namespace MVCMongo.Tests
             editor = ivy.Get("/Album/PhotoDelete?photoId=" + photoId + "&con=AlbumEdit");
             Assert.Single(Regex.Matches(editor, "photoId="));
             ivy.Post("/Album/AlbumEdit", "AlbumId", albumId.ToString(), "Name", "Sea", "picture", "");
+            Assert.Equal("200 /Album/Album", (int)ivy.Response.StatusCode + " " + ivy.Path);
             string details = ivy.Get("/Album/AlbumDetails/" + albumId);
             Assert.Contains("<h2>Sea</h2>", details);
             Assert.Single(Regex.Matches(details, "UserUploadedPic/Albums/" + albumId + "/[^\"]+\\.jpg"));

@@ -45,7 +45,7 @@ namespace MVCMongo.Controllers
             model.UserId = userId;
             album.InsertOrUpdate(model);
 
-            var count = picture.Count(x => x != null);
+            var count = picture.Count(x => !string.IsNullOrEmpty(x));
             if (count != 0)
             {
                 foreach (var item in picture)
@@ -124,7 +124,7 @@ namespace MVCMongo.Controllers
             album.UserId = userId;
             albumDb.InsertOrUpdate(album);
 
-            var count = picture.Count(x => x != null);
+            var count = picture.Count(x => !string.IsNullOrEmpty(x));
             if (count != 0)
             {
                 foreach (var item in picture)
