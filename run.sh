@@ -36,7 +36,7 @@ build() {
 
 start() {
     local port=${1:-${SITE_PORT:-8080}} data=${DATA_DIR:-$root/data}
-    local mongo_port fastcgi_port=$((port + 1000))
+    local mongo_port
     mongo_port=$(sed -n 's|.*mongodb://127.0.0.1:\([0-9]*\)/.*|\1|p' src/Web.config)
     stop_all
     mkdir -p "$run" "$data" src/Content/UserProfile/User
@@ -49,10 +49,10 @@ start() {
         fi
         sleep 0.2
     done
-    MONO_IOMAP=all nohup fastcgi-mono-server4 /applications=/:"$root/src" /socket=tcp:127.0.0.1:$fastcgi_port \
+    MONO_IOMAP=all nohup fastcgi-mono-server4 /applications=/:"$root/src" /socket=unix:"$run/fastcgi.sock" \
         >"$run/mono.log" 2>&1 &
     echo $! >"$run/mono.pid"
-    sed -e "s|@PORT@|$port|; s|@FASTCGI@|$fastcgi_port|; s|@RUN@|$run|g; s|@SRC@|$root/src|" nginx.conf >"$run/nginx.conf"
+    sed -e "s|@PORT@|$port|; s|@USER@|$(id -un)|; s|@RUN@|$run|g; s|@SRC@|$root/src|" nginx.conf >"$run/nginx.conf"
     nginx -c "$run/nginx.conf" -p "$run"
     for _ in $(seq 120); do
         if curl -sf -o /dev/null "http://127.0.0.1:$port/Account/Login"; then
@@ -70,8 +70,8 @@ stop_all() {
     for name in nginx mono mongo; do
         pid=$(cat "$run/$name.pid" 2>/dev/null) || continue
         kill "$pid" 2>/dev/null || true
-        # Wait until it has exited, so that its port is free (a zombie has exited too).
-        while [[ $(cut -d' ' -f3 "/proc/$pid/stat" 2>/dev/null || echo Z) != Z ]]; do sleep 0.2; done
+        # Wait until it has let go of its socket: its threads are gone, or only its zombie main thread is left.
+        while grep -hs '^State' /proc/"$pid"/task/*/status | grep -qv zombie; do sleep 0.2; done
         rm -f "$run/$name.pid"
     done
 }
