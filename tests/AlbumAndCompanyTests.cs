@@ -26,7 +26,7 @@ namespace MVCMongo.Tests
             Assert.Contains(".png", ivy.PostFile("/Album/UploadImages", "attachments", "photo.png"));
             Assert.Contains("\"filenameExt\":\"\"", ivy.PostFile("/Album/UploadImages", "attachments", "notes.txt"));
 
-            string albums = ivy.Post("/Album/AlbumAdd", "Name", "Beach", "picture", first, "picture", second);
+            string albums = ivy.Post("/Album/AlbumAdd", "Name", "Beach", "picture", "", "picture", first, "picture", second);
             ivy.Post("/Album/AlbumAdd", "Name", "Empty", "picture", "");
             Assert.Equal("200 /Album/Album", (int)ivy.Response.StatusCode + " " + ivy.Path);
             int albumId = int.Parse(Regex.Match(albums, "/Album/AlbumDetails/(\\d+)\">Beach").Groups[1].Value);
@@ -35,6 +35,11 @@ namespace MVCMongo.Tests
 
             string editor = ivy.Get("/Album/AlbumEdit/" + albumId);
             string photoId = Regex.Match(editor, "photoId=(\\d+)").Groups[1].Value;
+            var stranger = new Browser();
+            stranger.Get("/Album/PhotoDelete?photoId=" + photoId + "&con=AlbumEdit");
+            stranger.Post("/Album/AlbumEdit", "AlbumId", albumId.ToString(), "Name", "Taken", "picture", "");
+            Assert.Contains(">Beach</a>", ivy.Get("/Album/Album"));
+            Assert.Equal(2, Regex.Matches(ivy.Get("/Album/AlbumEdit/" + albumId), "photoId=").Count);
             editor = ivy.Get("/Album/PhotoDelete?photoId=" + photoId + "&con=AlbumEdit");
             Assert.Single(Regex.Matches(editor, "photoId="));
             ivy.Post("/Album/AlbumEdit", "AlbumId", albumId.ToString(), "Name", "Sea", "picture", "");
@@ -56,6 +61,7 @@ namespace MVCMongo.Tests
             Assert.Equal("/Company/Company", browser.Path);
             Assert.Contains("<li>Acme </li>", list);
             Assert.Contains("<li>Acme Labs (under Acme)</li>", list);
+            Assert.Contains("value=\"Acme Works\"", browser.Post("/Company/CompanyAdd", "CompanyName", "Acme Works", "ProductServiceCategoryId", "x"));
         }
     }
 }

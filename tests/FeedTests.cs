@@ -36,6 +36,7 @@ namespace MVCMongo.Tests
             Assert.Contains("\"IsLiked\":\"Unlike\"", browser.Get("/api/FeedsComment?feedtype=5&CategoryId=3"));
             Assert.Contains("\"count\":\"0 people liked this.\",\"status\":\"Like\"", browser.Get("/Home/FeedUnlike?feedId=" + rover));
             Assert.Contains("\"message\":\"false\"", new Browser().Get("/Home/FeedLike?feedId=" + markets));
+            Assert.Contains("\"status\":\"Like\"", new Browser().Get("/Home/FeedUnlike?feedId=" + markets));
         }
 
         [Fact]

@@ -23,6 +23,8 @@ namespace MVCMongo.Tests
             int groupId = int.Parse(Regex.Match(groups, "/Group/Group\\?groupId=(\\d+)\">Hikers").Groups[1].Value);
 
             gina.Post("/Group/EditGroup", "GroupId", groupId.ToString(), "GroupName", "Hill walkers", "Type", "close", "member", hankId.ToString());
+            hank.Post("/Group/EditGroup", "GroupId", groupId.ToString(), "GroupName", "Hank's club", "Type", "open");
+            hank.Get("/Group/GroupDelete/" + groupId);
             string page = gina.Get("/Group/Group?groupId=" + groupId);
             Assert.Contains("Hill walkers <small>(close)</small>", page);
             Assert.Contains("Gina Rowe (admin)", page);
@@ -40,7 +42,7 @@ namespace MVCMongo.Tests
                     "\"FeedSourceDetail\":{\"Title\":\"Peak view\",\"Body\":\"b\",\"ImageUrl\":\"" + site.Address + "peak.jpg\",\"Embed\":\"" + site.Address + "embed/x\"}}");
             }
             int postId = int.Parse(Regex.Match(answer, "\"postId\":(\\d+)").Groups[1].Value);
-            gina.Get("/Content/UserProfile/PostShareImage/Peak-view.jpg");
+            gina.Get("/Content/UserProfile/PostShareImage/" + postId + "-Peak-view.jpg");
             Assert.Equal(200, (int)gina.Response.StatusCode);
 
             answer = hank.Post("/api/Comment", "PostId", postId.ToString(), "Message", "Nice");
@@ -52,6 +54,8 @@ namespace MVCMongo.Tests
             hank.Get("/Group/Group?groupId=" + groupId);
             Assert.Equal(200, (int)hank.Response.StatusCode);
             hank.Get("/Group/RemoveGroup?groupId=" + groupId);
+            hank.Get("/Group/RemoveGroup?groupId=" + groupId);
+            Assert.Equal("/Profile", hank.Path);
             Assert.Contains("(1 members)", gina.Get("/Group/Index"));
             Assert.Contains("<option value=\"" + hankId + "\">Hank Vale</option>", gina.Get("/Group/Group?groupId=" + groupId));
             Assert.Contains("<li>Hank Vale </li>", gina.Post("/Group/AddGroupMember", "GroupId", groupId.ToString(), "member", hankId.ToString()));

@@ -7,14 +7,19 @@ namespace MVCMongo.Tests
     public class ProfileTests
     {
         /// <summary>
-        /// The sender asks the receiver, found by first name, and the receiver accepts or declines.
+        /// The sender asks the receiver, found by first name, and the receiver accepts or declines,
+        /// after a stranger, if given, has tried to answer in the receiver's place.
         /// Gives the receiver's user id.
         /// </summary>
-        public static int Befriend(Browser sender, Browser receiver, string receiverFirstName, string type = "c")
+        public static int Befriend(Browser sender, Browser receiver, string receiverFirstName, string type = "c", Browser stranger = null)
         {
             int receiverId = int.Parse(Regex.Match(sender.Get("/Profile/Search?search=" + receiverFirstName), "/Profile/FriendRequest/(\\d+)").Groups[1].Value);
             sender.Get("/Profile/FriendRequest/" + receiverId);
             string requestLink = Regex.Match(receiver.Get("/Profile/Index"), "/Profile/NotificationOff\\?friendRId=\\d+&amp;type=" + type).Value;
+            if (stranger != null)
+            {
+                stranger.Get(requestLink.Replace("&amp;", "&"));
+            }
             receiver.Get(requestLink.Replace("&amp;", "&"));
             return receiverId;
         }
@@ -32,12 +37,16 @@ namespace MVCMongo.Tests
 
             Assert.Contains("Erin Moss", dave.Get("/Profile/FriendInvite"));
             Befriend(finn, dave, "Dave", "n");
-            Befriend(erin, dave, "Dave");
+            Befriend(erin, dave, "Dave", "c", finn);
+            new Browser().Register("nell", "", "");
 
             Assert.Contains("Erin Moss", dave.Get("/Profile/FriendListAll"));
             Assert.DoesNotContain("Finn Ng", dave.Get("/Profile/FriendListAll"));
             Assert.Contains("Dave Miller", erin.Get("/Profile/FriendListAll"));
             Assert.DoesNotContain("Dave", erin.Get("/Profile/Search?search=dav"));
+            Assert.DoesNotContain("Erin Moss", finn.Get("/Profile/FriendListAll"));
+            Assert.Contains("Erin Moss", finn.Get("/Profile/Search?search=erin"));
+            Assert.Contains("(nell)", finn.Get("/Profile/Search"));
             string profile = dave.Get("/Profile/Index");
             Assert.Matches("Friends online</h3>\\s*<ul>\\s*<li><img[^>]*/> Erin Moss</li>", profile);
             Assert.Matches("UserFriendProfile\\?friendId=\\d+\"><img src=\"/Content/UserProfile/User/\" alt=\"Erin Moss\"", profile);
@@ -52,7 +61,10 @@ namespace MVCMongo.Tests
             gail.SetCookie("chatjs", "%7b%22Id%22%3a123456%7d");
             gail.Get("/Profile/Index");
             Assert.Equal("/Profile", gail.Path);
-            Assert.Contains("Gail", gail.CookieValue("chatjs"));
+            string chat = gail.CookieValue("chatjs");
+            Assert.Contains("Gail", chat);
+            gail.Get("/Profile/FriendPost");
+            Assert.Equal(chat, gail.CookieValue("chatjs"));
 
             gail.Post("/Profile/StatusPost", "post", "First status");
             Assert.Matches("Gail Stone</b>[^<]*: Second status</p>\\s*<p class=\"status\"><b>Gail Stone</b>[^<]*: First status", gail.Post("/Profile/StatusPost", "post", "Second status"));
@@ -64,9 +76,14 @@ namespace MVCMongo.Tests
         {
             var hugo = new Browser();
             hugo.Register("hugo", "Hugo", "Bell");
-            hugo.PostFile("/Profile/UserProfileEdit", "picture", "hugo.jpg", "Users.FirstName", "Hugh", "Users.LastName", "Bell");
+            var ivo = new Browser();
+            ivo.Register("ivo", "Ivo", "Bell");
+            hugo.PostFile("/Profile/UserProfileEdit", "picture", "photo.jpg", "Users.FirstName", "Hugh", "Users.LastName", "Bell");
+            ivo.PostFile("/Profile/UserProfileEdit", "picture", "photo.jpg", "Users.FirstName", "Ivo", "Users.LastName", "Bell");
             Assert.Contains("Hugh Bell", hugo.Get("/Profile/Index"));
-            hugo.Get("/Content/UserProfile/User/hugo.jpg");
+            string picture = Regex.Match(hugo.Get("/Profile/UserProfileEdit"), "/Content/UserProfile/User/[^\"]+").Value;
+            Assert.NotEqual(picture, Regex.Match(ivo.Get("/Profile/UserProfileEdit"), "/Content/UserProfile/User/[^\"]+").Value);
+            hugo.Get(picture);
             Assert.Equal(200, (int)hugo.Response.StatusCode);
 
             hugo.Post("/Profile/UserProfileContact", "UserDetails.MobileNo", "555", "UserDetails.Country", "Chile", "UserDetails.City", "Arica", "UserDetails.Religion", "none");
@@ -76,7 +93,7 @@ namespace MVCMongo.Tests
             Assert.Contains("Mobile: 556, country: Chile, city: Arica", editor);
             Assert.Contains("About: Sailor", editor);
             Assert.Contains("Favourite quotation: Onward", editor);
-            Assert.Contains("src=\"/Content/UserProfile/User/hugo.jpg\"", editor);
+            Assert.Contains("src=\"" + picture + "\"", editor);
         }
 
         [Fact]
@@ -92,6 +109,7 @@ namespace MVCMongo.Tests
                 Assert.Contains("High water at noon.", preview);
                 Assert.Contains("\"imageUrl\":\"https://img.youtube.com/vi/abc12/default.jpg\"", preview);
                 Assert.Contains("\"videourl\":\"" + site.Address + "embed/abc12\"", preview);
+                Assert.Equal("", ines.Post("/Profile/StreamData", "url", site.Address.Replace("127.0.0.1", "localhost")));
             }
             Assert.Equal("", ines.Post("/Profile/StreamData", "url", "javascript:alert('http://127.0.0.1')"));
         }
@@ -107,6 +125,7 @@ namespace MVCMongo.Tests
 
             Assert.Matches("value=\"5\" checked", jade.Post("/Profile/AccountSetting", "category", "5"));
             Assert.Contains("Chess final", jade.Get("/Profile/Feed"));
+            Assert.DoesNotMatch("value=\"5\" checked", jade.Post("/Profile/AccountSetting", "category", "1"));
         }
 
         [Fact]

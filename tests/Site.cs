@@ -13,13 +13,16 @@ namespace MVCMongo.Tests
 {
     /// <summary>
     /// Starts the site as the README does, on port 8089 with an empty data folder, and stops it.
+    /// The site may fetch the tests' pages on 127.0.0.1, but no other host of this machine.
     /// </summary>
     public sealed class SiteFixture : IDisposable
     {
         public const string Address = "http://127.0.0.1:8089";
+        private static readonly string LocalConfig = Path.Combine(MongoStandIn.Root, "src", "App_Data", "Local.config");
 
         public SiteFixture()
         {
+            File.WriteAllText(LocalConfig, "<appSettings><add key=\"AllowedPrivateHosts\" value=\"127.0.0.1\" /></appSettings>");
             string output = Run("start 8089");
             Assert.Contains("The site is at " + Address, output);
         }
@@ -27,6 +30,7 @@ namespace MVCMongo.Tests
         public void Dispose()
         {
             Run("stop");
+            File.Delete(LocalConfig);
         }
 
         private static string Run(string arguments)

@@ -1,3 +1,6 @@
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace MVCMongo.Tests
@@ -9,10 +12,11 @@ namespace MVCMongo.Tests
             "<body><img src=\"/images/relative.jpg\"><img src=\"{0}images/floor.jpg\"></body></html>";
 
         [Fact]
-        public void AStoryIsFetchedStoredWithItsImageAndListed()
+        public async Task AStoryIsFetchedStoredWithItsImageAndListed()
         {
             var browser = new Browser();
             browser.Register("ida", "Ida", "Submit");
+            string image;
             using (var site = new PageServer(Page.Replace("{0}", "http://127.0.0.1:" + PageServer.NextPort + "/")))
             {
                 string form = browser.Get("/Submit/GetUrlDetail?url=" + site.Address);
@@ -22,9 +26,21 @@ namespace MVCMongo.Tests
                 Assert.Contains("<option value=\"2\">Technology</option>", form);
 
                 string stored = browser.Post("/Submit/SubmitUrlPost", "Url", site.Address, "Title", "Ocean floor mapped", "Description", "A new map", "ImageURl", site.Address + "images/floor.jpg", "CategoryId", "3", "Tag", "science");
-                Assert.Contains("/Content/FeedImages/Ocean-floor-mapped.jpg", stored);
+                image = "/Content/FeedImages/" + FeedId(stored) + "-Ocean-floor-mapped.jpg";
+                Assert.Contains(image, stored);
+
+                // The same page under a name of this machine that the site may not fetch.
+                string local = site.Address.Replace("127.0.0.1", "localhost");
+                Assert.Contains("Needed a public web address", browser.Get("/Submit/GetUrlDetail?url=" + local));
+                Assert.DoesNotContain("/Content/FeedImages/", browser.Post("/Submit/SubmitUrlPost", "Url", site.Address, "Title", "Local image", "ImageURl", local + "images/floor.jpg", "CategoryId", "3", "Tag", "science"));
+
+                // Two stories sent at once, each waiting for its image, get ids of their own.
+                var other = new Browser();
+                other.Register("ira", "Ira", "Twin");
+                string[] twins = await Task.WhenAll(new[] { browser, other }.Select(b => Task.Run(() => b.Post("/Submit/SubmitUrlPost", "Url", site.Address, "Title", "Twin tides", "ImageURl", site.Address + "images/floor.jpg", "CategoryId", "3", "Tag", "science"))));
+                Assert.NotEqual(FeedId(twins[0]), FeedId(twins[1]));
             }
-            browser.Get("/Content/FeedImages/Ocean-floor-mapped.jpg");
+            browser.Get(image);
             Assert.Equal(200, (int)browser.Response.StatusCode);
             Assert.Contains("Ocean floor mapped", browser.Get("/"));
             Assert.Contains("Ocean floor mapped", browser.Get("/Profile/MyUrl"));
@@ -40,11 +56,17 @@ namespace MVCMongo.Tests
             using (var site = new PageServer(Page.Replace("{0}", "http://127.0.0.1/").Replace("Ocean floor", "Reef atlas")))
             {
                 Assert.Contains("Needed only Valid HostName", browser.Get("/Submit/GetSubmitUrlDetail?url=" + site.Address + "a/b"));
+                Assert.Contains("Needed only Valid HostName", browser.Get("/Submit/GetSubmitUrlDetail?url=" + site.Address.Replace("127.0.0.1", "localhost")));
                 Assert.Contains("value=\"Reef atlas mapped\"", browser.Get("/Submit/GetSubmitUrlDetail?url=" + site.Address));
                 Assert.Contains("Reef atlas mapped", browser.Post("/Submit/GetSubmitUrlPost", "Url", site.Address, "Title", "Reef atlas mapped", "Description", "Atlas", "Tag", "science"));
                 Assert.Contains("Already Exist", browser.Get("/Submit/GetSubmitUrlDetail?url=" + site.Address));
             }
             Assert.Contains("Reef atlas mapped", browser.Get("/Profile/MyStories"));
+        }
+
+        private static string FeedId(string page)
+        {
+            return Regex.Match(page, "href=\"/Feed/(\\d+)/").Groups[1].Value;
         }
     }
 }

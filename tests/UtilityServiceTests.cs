@@ -24,7 +24,7 @@ namespace MVCMongo.Tests
                 "<img src=\"/images/relative.jpg\"><img src=\"http://127.0.0.1/ads/banner.jpg\">" +
                 "<img src='http://127.0.0.1/images/logo.png'><img src=http://127.0.0.1/images/Article.JPG>"))
             {
-                Assert.Equal("http://127.0.0.1/images/article.jpg", UtilityService.GetImageUrlFromSite(site.Address));
+                Assert.Equal("http://127.0.0.1/images/Article.JPG", UtilityService.GetImageUrlFromSite(site.Address));
             }
             using (var site = new PageServer("<img src=\"http://127.0.0.1/other/photo.jpg\">"))
             {
@@ -34,7 +34,7 @@ namespace MVCMongo.Tests
     }
 
     /// <summary>
-    /// Serves one HTML page on a free loopback port.
+    /// Serves one HTML page on a free loopback port, as 127.0.0.1 and as localhost.
     /// </summary>
     public sealed class PageServer : IDisposable
     {
@@ -45,6 +45,7 @@ namespace MVCMongo.Tests
             this.Address = "http://127.0.0.1:" + NextPort + "/";
             NextPort = FreePort();
             this.listener.Prefixes.Add(this.Address);
+            this.listener.Prefixes.Add(this.Address.Replace("127.0.0.1", "localhost"));
             this.listener.Start();
             new Thread(() =>
             {

@@ -39,7 +39,7 @@ namespace MVCMongo.Controllers
                 AlbumId = list.Max(x => x.AlbumId);
             }
 
-            AlbumId = AlbumId + 1;
+            AlbumId = album.NextId(AlbumId);
 
             model.AlbumId = AlbumId;
             model.UserId = userId;
@@ -48,7 +48,7 @@ namespace MVCMongo.Controllers
             var count = picture.Count(x => !string.IsNullOrEmpty(x));
             if (count != 0)
             {
-                foreach (var item in picture)
+                foreach (var item in picture.Where(x => !string.IsNullOrEmpty(x)))
                 {
                     int photoId = 0;
                     RepositoryBaseMongo userPhoto = new RepositoryBaseMongo("Photos");
@@ -58,7 +58,7 @@ namespace MVCMongo.Controllers
                         photoId = list1.Max(x => x.PhotoId);
                     }
 
-                    photoId = photoId + 1;
+                    photoId = userPhoto.NextId(photoId);
                     Photos photo = new Photos();
                     string fileName = Path.GetFileName(item);
                     photo.AlbumId = model.AlbumId;
@@ -87,7 +87,7 @@ namespace MVCMongo.Controllers
                 PostId = postList.Max(x => x.PostId);
             }
 
-            PostId = PostId + 1;
+            PostId = post.NextId(PostId);
             postDb.PostedBy = userId;
             postDb.PostedDate = DateTime.UtcNow;
             postDb.PostId = PostId;
@@ -114,6 +114,10 @@ namespace MVCMongo.Controllers
         {
             RepositoryBaseMongo albumDb = new RepositoryBaseMongo("Album");
             var edit = albumDb.GetAll<Album>().Where(f => f.AlbumId == album.AlbumId).ToList();
+            if (edit.Any(x => x.UserId != userId))
+            {
+                return new HttpStatusCodeResult(403);
+            }
 
             Album album1 = new Album();
             if (edit.Count > 0)
@@ -127,7 +131,7 @@ namespace MVCMongo.Controllers
             var count = picture.Count(x => !string.IsNullOrEmpty(x));
             if (count != 0)
             {
-                foreach (var item in picture)
+                foreach (var item in picture.Where(x => !string.IsNullOrEmpty(x)))
                 {
                     int photoId = 0;
                     RepositoryBaseMongo userPhoto = new RepositoryBaseMongo("Photos");
@@ -137,7 +141,7 @@ namespace MVCMongo.Controllers
                         photoId = list1.Max(x => x.PhotoId);
                     }
 
-                    photoId = photoId + 1;
+                    photoId = userPhoto.NextId(photoId);
                     Photos photo = new Photos();
                     string fileName = Path.GetFileName(item);
                     photo.AlbumId = album.AlbumId;
@@ -165,7 +169,7 @@ namespace MVCMongo.Controllers
                     PostId = postList.Max(x => x.PostId);
                 }
 
-                PostId = PostId + 1;
+                PostId = post.NextId(PostId);
                 postDb.PostedBy = userId;
                 postDb.PostedDate = DateTime.UtcNow;
                 postDb.PostId = PostId;
@@ -203,7 +207,7 @@ namespace MVCMongo.Controllers
                     newFileName = filename + extension;
                 }
             }
-            var filepath = "/Content/AlbumImageTemp/" + filename + extension;
+            var filepath = "/Content/AlbumImageTemp/" + newFileName;
             var partial = RenderPartialViewToString("_partialImageTemp", filepath);
             return Json(new { file = filename, view = partial, filenameExt = newFileName, extension = extension, name = name, filepath = filepath });
         }
@@ -241,6 +245,10 @@ namespace MVCMongo.Controllers
         {
             RepositoryBaseMongo photo = new RepositoryBaseMongo("Photos");
             var picture = photo.GetAll<Photos>().ToList().FirstOrDefault(x => x.PhotoId == photoId);
+            if (picture == null || !new RepositoryBaseMongo("Album").GetAll<Album>().Any(x => x.AlbumId == picture.AlbumId && x.UserId == userId))
+            {
+                return HttpNotFound();
+            }
             photo.Delete<Photos>(picture._id);
             return RedirectToAction(con, new { Id = picture.AlbumId });
         }

@@ -24,7 +24,7 @@ namespace MVCMongo.Controllers
             postcomment.CommentedDate = DateTime.UtcNow;
             var postcommentRepository = new RepositoryBaseMongo("PostComment");
             // This uses the same max plus one numbering as feed comments, kept in a separate
-            // collection. An empty collection gives id 1, and concurrent posts can collide.
+            // collection. An empty collection gives id 1, and concurrent posts get different ids.
             var List = postcommentRepository.GetAll<PostComment>().ToList();
             int Max = 0;
             if (List.Any())
@@ -32,7 +32,7 @@ namespace MVCMongo.Controllers
                 Max = List.Max(x => x.CommentId);
             }
 
-            Max = Max + 1;
+            Max = postcommentRepository.NextId(Max);
 
             postcomment.CommentId = Max;
             postcommentRepository.InsertOrUpdate(postcomment);

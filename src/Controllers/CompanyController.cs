@@ -46,13 +46,13 @@ namespace MVCMongo.Controllers
                     companyId = list.Max(x => x.CompanyId);
                 }
 
-                companyId = companyId + 1;
+                companyId = cmp.NextId(companyId);
 
                 company.CompanyId = companyId;
                 cmp.InsertOrUpdate(company);
                 return RedirectToAction("Company");
             }
-            return null;
+            return CompanyAdd();
         }
     }
 }

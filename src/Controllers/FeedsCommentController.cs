@@ -107,8 +107,8 @@ namespace MVCMongo.Controllers
             feedComment.CommentedOn = DateTime.UtcNow;
             var feedcomment = new RepositoryBaseMongo("FeedComment");
             // The next id is the largest existing CommentId plus one. With ids 3, 7 and 9 stored,
-            // the new comment gets 10, and an empty collection gives 1. Two concurrent posts can
-            // read the same maximum and get the same id.
+            // the new comment gets 10, and an empty collection gives 1. Two concurrent posts that
+            // read the same maximum still get different ids.
             var List = feedcomment.GetAll<FeedComment>().ToList();
             int Max = 0;
             if (List.Any())
@@ -116,7 +116,7 @@ namespace MVCMongo.Controllers
                 Max = List.Max(x => x.CommentId);
             }
 
-            Max = Max + 1;
+            Max = feedcomment.NextId(Max);
 
             feedComment.CommentId = Max;
 

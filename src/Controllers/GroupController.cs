@@ -48,22 +48,25 @@ namespace MVCMongo.Controllers
             {
                 Name = WebSecurity.CurrentUserName,
                 Email = WebSecurity.CurrentUserName,
-                ProfilePictureUrl = WebSecurity.CurrentUserName,
+                ProfilePictureUrl = "/content/UserProfile/User/" + UtilityService.GetUserImageByUserName(WebSecurity.CurrentUserName),
                 Id = new Random().Next(100000),
                 Status = ChatUser.StatusType.Online,
                 RoomId = "chatjs-room",
             };
 
-            ChatHub.RegisterNewUser(user);
-            ChatServer.SetupRoomIfNonexisting(user.RoomId);
-            ChatServer.Rooms[user.RoomId].RegisterNewUser(user);
-            ChatHelper.CreateNewUserCookie(Response, user);
+            if (!ChatHub.IsEmailInChatUser(WebSecurity.CurrentUserName))
+            {
+                ChatHub.RegisterNewUser(user);
+                ChatServer.SetupRoomIfNonexisting(user.RoomId);
+                ChatServer.Rooms[user.RoomId].RegisterNewUser(user);
+                ChatHelper.CreateNewUserCookie(Response, user);
+            }
             model.ChatModel = new ChatViewModel()
             {
                 IsUserAuthenticated = true,
                 UserId = userId,
                 UserName = WebSecurity.CurrentUserName,
-                UserProfilePictureUrl = WebSecurity.CurrentUserName
+                UserProfilePictureUrl = user.ProfilePictureUrl
             };
             return View(model);
         }
@@ -81,7 +84,7 @@ namespace MVCMongo.Controllers
             List<FriendList> list = repostiory.GetAll<FriendList>().Where(x => x.MyId == userId || x.FriendId == userId).ToList();
             Group group = new Group();
             group.Type = "close";
-            ViewBag.FriendList = new SelectList(list, "MyId", "FriendId");
+            ViewBag.FriendList = new SelectList(list.Select(x => x.MyId == userId ? x.FriendId : x.MyId));
             return View(group);
         }
 
@@ -97,7 +100,7 @@ namespace MVCMongo.Controllers
                 {
                     newgroupId = Grouplist.Max(x => x.GroupId);
                 }
-                newgroupId++;
+                newgroupId = repostiory.NextId(newgroupId);
                 group.GroupId = newgroupId;
                 repostiory.InsertOrUpdate<Group>(group);
 
@@ -125,7 +128,7 @@ namespace MVCMongo.Controllers
                 return RedirectToAction("Index", "Profile");
 
             }
-            return null;
+            return CreateGroup();
 
         }
         public ActionResult EditGroup(int id)
@@ -136,7 +139,7 @@ namespace MVCMongo.Controllers
             List<FriendList> list = repostiory.GetAll<FriendList>().Where(x => x.MyId == userId || x.FriendId == userId).ToList();
             Group group = grouprepostiory.GetAll<Group>().Where(x => x.GroupId == id).FirstOrDefault();
             ViewBag.Selected = memberRepostiory.GetAll<GroupMember>().Where(x => x.GroupId == id).Select(x => x.MemberID.ToString()).ToList();
-            ViewBag.FriendList = new SelectList(list, "MyId", "FriendId");
+            ViewBag.FriendList = new SelectList(list.Select(x => x.MyId == userId ? x.FriendId : x.MyId));
             return View(group);
 
         }
@@ -161,13 +164,20 @@ namespace MVCMongo.Controllers
         {
             RepositoryBaseMongo memberRepostiory = new RepositoryBaseMongo("GroupMember");
             var member = memberRepostiory.GetAll<GroupMember>().Where(x => x.GroupId == groupId && x.MemberID == userId).FirstOrDefault();
-            memberRepostiory.Delete<GroupMember>(member);
+            if (member != null)
+            {
+                memberRepostiory.Delete<GroupMember>(member);
+            }
             return RedirectToAction("Index", "Profile");
         }
 
         [HttpPost]
         public ActionResult EditGroup(Group group, List<int> member)
         {
+            if (!UtilityService.IsGroupAdmin(group.GroupId))
+            {
+                return new HttpStatusCodeResult(403);
+            }
             if (ModelState.IsValid)
             {
                 RepositoryBaseMongo repostiory = new RepositoryBaseMongo("Group");
@@ -200,11 +210,15 @@ namespace MVCMongo.Controllers
                 }
                 return RedirectToAction("Group", new { groupId = group.GroupId });
             }
-            return null;
+            return EditGroup(group.GroupId);
         }
 
         public ActionResult GroupDelete(int Id)
         {
+            if (!UtilityService.IsGroupAdmin(Id))
+            {
+                return new HttpStatusCodeResult(403);
+            }
             RepositoryBaseMongo repostiory = new RepositoryBaseMongo("Group");
             List<Group> Grouplist = repostiory.GetAll<Group>().Where(f => f.GroupId == Id).ToList();
             Group group = new Group();

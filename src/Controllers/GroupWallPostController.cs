@@ -27,7 +27,7 @@ namespace MVCMongo.Controllers
                 postId = (from x in lstpost select x.PostId).Max();
             }
 
-            postId = postId + 1;
+            postId = postRepo.NextId(postId);
             postViewModel.Post.PostedBy = WebSecurity.GetUserId(WebSecurity.CurrentUserName);
             postViewModel.Post.PostedDate = DateTime.UtcNow;
             postViewModel.Post.PostId = postId;
@@ -59,14 +59,14 @@ namespace MVCMongo.Controllers
                     System.IO.Directory.CreateDirectory(directoryPath);
                 }
                 string urlLocation = AppDomain.CurrentDomain.BaseDirectory + "Content\\UserProfile\\PostShareImage\\"
-                     + UtilityService.RemoveSpecialCharacters(postViewModel.FeedSourceDetail.Title) + ".jpg";
+                     + postId + "-" + UtilityService.RemoveSpecialCharacters(postViewModel.FeedSourceDetail.Title) + ".jpg";
                 bool isDownloadSuccessed = UtilityService.DownloadImageFromUrl(
                     postViewModel.FeedSourceDetail.ImageUrl,
                     urlLocation
                     );
                 if (isDownloadSuccessed)
                 {
-                    obj.ImageUrl = UtilityService.RemoveSpecialCharacters(postViewModel.FeedSourceDetail.Title) + ".jpg";
+                    obj.ImageUrl = postId + "-" + UtilityService.RemoveSpecialCharacters(postViewModel.FeedSourceDetail.Title) + ".jpg";
                 }
                 obj.Embed = postViewModel.FeedSourceDetail.Embed;
                 feedSourceDetailemo.InsertOrUpdate<MVCMongo.Entities.FeedSourceDetail>(obj);

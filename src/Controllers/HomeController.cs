@@ -117,7 +117,7 @@ namespace MVCMongo.Controllers
             {
                 maxCommentId = commentCollection.Max(x => x.CommentId);
             }
-            maxCommentId = maxCommentId + 1;
+            maxCommentId = repository.NextId(maxCommentId);
             feedcomment.CommentId = maxCommentId;
 
             repository.InsertOrUpdate(feedcomment);
@@ -135,7 +135,7 @@ namespace MVCMongo.Controllers
             {
                 maxCommentId = commentCollection.Max(x => x.CommentId);
             }
-            maxCommentId = maxCommentId + 1;
+            maxCommentId = repository.NextId(maxCommentId);
             feedcomment.CommentId = maxCommentId;
 
             repository.InsertOrUpdate(feedcomment);
@@ -237,8 +237,8 @@ namespace MVCMongo.Controllers
                 {
                     maxFeedLikes = feedLikesList.Max(x => x.FeedLikesId);
                 }
-                maxFeedLikes = maxFeedLikes + 1;
-                FeedLikes fl = new FeedLikes();
+                maxFeedLikes = repository.NextId(maxFeedLikes);
+                FeedLikes fl = feedLikesList.FirstOrDefault(x => x.FeedPostId == feedId && x.UserId == WebSecurity.CurrentUserId) ?? new FeedLikes();
                 fl.FeedPostId = feedId;
                 fl.FeedLikesId = maxFeedLikes;
                 fl.isLiked = true;
@@ -258,9 +258,12 @@ namespace MVCMongo.Controllers
         {
             var repository = new RepositoryBaseMongo("FeedLikes");
             var feedLikes = repository.GetAll<FeedLikes>().FirstOrDefault(x => x.FeedPostId == feedId && x.UserId == _userId);
-            repository.Delete<FeedLikes>(feedLikes._id);
+            if (feedLikes != null)
+            {
+                repository.Delete<FeedLikes>(feedLikes._id);
+            }
 
-            string feedLikeCount = UtilityService.GetFeedLikeCount(feedLikes.FeedPostId);
+            string feedLikeCount = UtilityService.GetFeedLikeCount(feedId);
             return Json(new { count = feedLikeCount, status = "Like" }, JsonRequestBehavior.AllowGet);
         }
     }

@@ -127,7 +127,7 @@ namespace MVCMongo.Controllers
             RepositoryBaseMongo repositoryBaseMongoUser = new RepositoryBaseMongo("Users");
             RepositoryBaseMongo repositoryBaseFriendList = new RepositoryBaseMongo("FriendList");
             var users = repositoryBaseMongoUser.GetAll<Users>().ToList().Where(x => x.UserId != this.userId);
-            var friendLists = repositoryBaseFriendList.GetAll<FriendList>().ToList();
+            var friendLists = repositoryBaseFriendList.GetAll<FriendList>().Where(x => x.MyId == this.userId || x.FriendId == this.userId).ToList();
 
             if (friendLists.Any())
             {
@@ -137,7 +137,8 @@ namespace MVCMongo.Controllers
                 users = users.Where(x => !frendId.Contains(x.UserId) && !myId.Contains(x.UserId));
             }
 
-            var profile = users.Where(x => x.FirstName.ToLower().Contains(search.ToLower()) || x.LastName.ToLower().Contains(search.ToLower())).ToList();
+            search = (search ?? string.Empty).ToLower();
+            var profile = users.Where(x => (x.FirstName ?? string.Empty).ToLower().Contains(search) || (x.LastName ?? string.Empty).ToLower().Contains(search)).ToList();
             return this.View(profile);
         }
 
@@ -160,7 +161,7 @@ namespace MVCMongo.Controllers
                 maxId = friendRequests.Max(x => x.FriendRequestId);
             }
 
-            maxId = maxId + 1;
+            maxId = friendRequestList.NextId(maxId);
             FriendRequest friendRequest = new FriendRequest();
             friendRequest.RequestDate = DateTime.UtcNow;
             friendRequest.SenderId = this.userId;
@@ -199,7 +200,7 @@ namespace MVCMongo.Controllers
         public ActionResult NotificationOff(int friendRId, string type)
         {
             RepositoryBaseMongo friendRequestList = new RepositoryBaseMongo("FriendRequest");
-            List<FriendRequest> friendRequests = friendRequestList.GetAll<FriendRequest>().Where(f => f.FriendRequestId == friendRId).ToList();
+            List<FriendRequest> friendRequests = friendRequestList.GetAll<FriendRequest>().Where(f => f.FriendRequestId == friendRId && f.ReceiverId == this.userId).ToList();
             if (friendRequests.Any())
             {
                 var friendRequest = friendRequests.FirstOrDefault();
@@ -215,7 +216,7 @@ namespace MVCMongo.Controllers
                         maxId = friendLists.Max(x => x.FriendListId);
                     }
 
-                    maxId = maxId + 1;
+                    maxId = friendList.NextId(maxId);
                     FriendList friendList1 = new FriendList();
                     friendList1.FriendListId = maxId;
                     friendList1.MyId = this.userId;
@@ -234,7 +235,7 @@ namespace MVCMongo.Controllers
                         maxId = unFriendLists.Max(x => x.UnFriendListId);
                     }
 
-                    maxId = maxId + 1;
+                    maxId = unFriendList.NextId(maxId);
                     UnFriendList friendList1 = new UnFriendList();
                     friendList1.UnFriendListId = maxId;
                     friendList1.MyId = this.userId;
@@ -280,7 +281,7 @@ namespace MVCMongo.Controllers
                 maxId = statuses.Max(x => x.StatusId);
             }
 
-            maxId = maxId + 1;
+            maxId = friendList.NextId(maxId);
             Status status = new Status
                 {
                     CreatedDate = DateTime.UtcNow,
@@ -303,7 +304,7 @@ namespace MVCMongo.Controllers
             RepositoryBaseMongo repositoryBaseMongoUser = new RepositoryBaseMongo("Users");
             RepositoryBaseMongo repositoryBaseFriendList = new RepositoryBaseMongo("FriendList");
             var users = repositoryBaseMongoUser.GetAll<Users>().ToList().Where(x => x.UserId != this.userId);
-            var friendLists = repositoryBaseFriendList.GetAll<FriendList>().ToList();
+            var friendLists = repositoryBaseFriendList.GetAll<FriendList>().Where(x => x.MyId == this.userId || x.FriendId == this.userId).ToList();
 
             if (friendLists.Any())
             {
@@ -412,7 +413,7 @@ namespace MVCMongo.Controllers
                     maxId = userDetailsLastUniqueId.Max(x => x.UserDetailsId);
                 }
             
-                maxId = maxId + 1;
+                maxId = repositoryBaseUserDetails.NextId(maxId);
                 usersDeatil.MobileNo = viewModel.UserDetails.MobileNo;
                 usersDeatil.Country = viewModel.UserDetails.Country;
                 usersDeatil.City = viewModel.UserDetails.City;
@@ -454,7 +455,7 @@ namespace MVCMongo.Controllers
                     maxId = userDetailsLastUniqueId.Max(x => x.UserDetailsId);
                 }
 
-                maxId = maxId + 1;
+                maxId = repositoryBaseUserDetails.NextId(maxId);
                 usersDeatil.AboutYout = viewModel.UserDetails.AboutYout;
                 usersDeatil.UserId = this.userId;
                 usersDeatil.UserDetailsId = maxId;
@@ -493,7 +494,7 @@ namespace MVCMongo.Controllers
                     maxId = userDetailsLastUniqueId.Max(x => x.UserDetailsId);
                 }
 
-                maxId = maxId + 1;
+                maxId = repositoryBaseUserDetails.NextId(maxId);
                 usersDeatil.FavQuotation = viewModel.UserDetails.FavQuotation;
                 usersDeatil.UserId = this.userId;
                 usersDeatil.UserDetailsId = maxId;
@@ -521,9 +522,10 @@ namespace MVCMongo.Controllers
             users.LastName = model.Users.LastName;
             HttpPostedFileBase file = this.Request.Files[0];
 
-            if (file != null && file.ContentLength > 0)
+            string extension = file == null ? null : Path.GetExtension(file.FileName).ToLower();
+            if (file != null && file.ContentLength > 0 && (extension == ".jpg" || extension == ".jpeg" || extension == ".png"))
             {
-                users.ImageUrl = Path.GetFileName(file.FileName);
+                users.ImageUrl = this.userId + extension;
                 var path = Path.Combine(this.Server.MapPath("~/Content/UserProfile/User/"), users.ImageUrl);
                 file.SaveAs(path);
             }
@@ -564,7 +566,8 @@ namespace MVCMongo.Controllers
 
             Uri linkUri;
             if (!Uri.TryCreate(bodyHtml, UriKind.Absolute, out linkUri)
-                || (linkUri.Scheme != Uri.UriSchemeHttp && linkUri.Scheme != Uri.UriSchemeHttps))
+                || (linkUri.Scheme != Uri.UriSchemeHttp && linkUri.Scheme != Uri.UriSchemeHttps)
+                || !UtilityService.IsPublicWebAddress(bodyHtml))
             {
                 return this.Content(null);
             }
@@ -597,7 +600,7 @@ namespace MVCMongo.Controllers
                             if (summaryNode.InnerText.Count() > 200)
                             {
                                 bodyText.Append("<p>" + HttpUtility.HtmlEncode(HtmlEntity.DeEntitize(summaryNode.InnerText.Substring(0, 200))));
-                                bodyText.Append("...");
+                                bodyText.Append("...</p>");
                             }
                             else
                             {
@@ -743,24 +746,27 @@ namespace MVCMongo.Controllers
                 {
                     Name = WebSecurity.CurrentUserName,
                     Email = WebSecurity.CurrentUserName,
-                    ProfilePictureUrl = WebSecurity.CurrentUserName,
+                    ProfilePictureUrl = "/content/UserProfile/User/" + UtilityService.GetUserImageByUserName(WebSecurity.CurrentUserName),
                     Id = new Random().Next(100000),
                     Status = ChatUser.StatusType.Available,
                     RoomId = "chatjs-room"
                 };
 
-            ChatHub.RegisterNewUser(user);
-            ChatServer.SetupRoomIfNonexisting("chatjs-room");
-            ChatServer.Rooms["chatjs-room"].RegisterNewUser(user);
+            if (!ChatHub.IsEmailInChatUser(WebSecurity.CurrentUserName))
+            {
+                ChatHub.RegisterNewUser(user);
+                ChatServer.SetupRoomIfNonexisting("chatjs-room");
+                ChatServer.Rooms["chatjs-room"].RegisterNewUser(user);
 
-            ChatHelper.CreateNewUserCookie(this.Response, user);
+                ChatHelper.CreateNewUserCookie(this.Response, user);
+            }
 
             profileIndexViewModel.ChatModel = new ChatViewModel()
             {
                 IsUserAuthenticated = true,
                 UserId = this.userId,
                 UserName = WebSecurity.CurrentUserName,
-                UserProfilePictureUrl = WebSecurity.CurrentUserName
+                UserProfilePictureUrl = user.ProfilePictureUrl
             };
 
             profileIndexViewModel.PostType = "2";
@@ -835,6 +841,10 @@ namespace MVCMongo.Controllers
             List<Category> categories = repositoryBaseCategory.GetAll<Category>().ToList();
 
             RepositoryBaseMongo repositoryBaseFeedMapping = new RepositoryBaseMongo("FeedandUserMapping");
+            foreach (var mapping in repositoryBaseFeedMapping.GetAll<FeedandUserMapping>().Where(x => x.UserID == this.userId).ToList())
+            {
+                repositoryBaseFeedMapping.Delete(mapping);
+            }
 
             if (category != null && category.Any())
             {

@@ -32,17 +32,21 @@ namespace MVCMongo.Controllers
             #region MyRegion
 
             UrlInfoViewModel obj = new UrlInfoViewModel();
+            if (!UtilityService.IsPublicWebAddress(url))
+            {
+                ModelState.AddModelError("", "Needed a public web address");
+                return View("Index");
+            }
 
             var request = (HttpWebRequest)WebRequest.Create(new Uri(url));
             request.Method = "GET";
-            // Get the response.
-            var response = (HttpWebResponse)request.GetResponse();
-
-            // Get the response stream.
-            var reader = new StreamReader(response.GetResponseStream());
-
-            string s = reader.ReadToEnd();
-            response.Close();
+            // Get the response and its stream.
+            string s;
+            using (var response = (HttpWebResponse)request.GetResponse())
+            using (var reader = new StreamReader(response.GetResponseStream()))
+            {
+                s = reader.ReadToEnd();
+            }
 
             var doc = new HtmlDocument();
             doc.LoadHtml(s);
@@ -53,7 +57,7 @@ namespace MVCMongo.Controllers
                                                               &&
                                                               x.Attributes["name"] != null
                                                               && x.Attributes["name"].Value.ToLower() == "description")
-                                                              .Select(x => x.Attributes["content"].Value).FirstOrDefault();
+                                                              .Select(x => x.GetAttributeValue("content", null)).FirstOrDefault();
 
             var imgsrc = doc.DocumentNode.Descendants().Where(x => x.Name.ToLower() == "img" && x.Attributes["src"] != null)
                                                   .Select(x => x.Attributes["src"].Value).ToList<string>();
@@ -101,7 +105,7 @@ namespace MVCMongo.Controllers
             }
 
 
-            feedPostid = feedPostid + 1;
+            feedPostid = feedPostRepo.NextId(feedPostid);
 
             FeedPost objFeedPost = new FeedPost();
             objFeedPost.Tags = model.Tag;
@@ -121,12 +125,12 @@ namespace MVCMongo.Controllers
                     System.IO.Directory.CreateDirectory(directoryPath);
                 }
 
-                string urlLocation = AppDomain.CurrentDomain.BaseDirectory + "Content\\FeedImages\\" + UtilityService.RemoveSpecialCharacters(objFeedPost.Title) + ".jpg";
+                string urlLocation = AppDomain.CurrentDomain.BaseDirectory + "Content\\FeedImages\\" + objFeedPost.FeedPostId + "-" + UtilityService.RemoveSpecialCharacters(objFeedPost.Title) + ".jpg";
 
                 bool isDownloadSuccessed = UtilityService.DownloadImageFromUrl(model.ImageURl, urlLocation);
                 if (isDownloadSuccessed)
                 {
-                    objFeedPost.ImageURL1 = UtilityService.RemoveSpecialCharacters(objFeedPost.Title) + ".jpg";
+                    objFeedPost.ImageURL1 = objFeedPost.FeedPostId + "-" + UtilityService.RemoveSpecialCharacters(objFeedPost.Title) + ".jpg";
                 }
                 else
                 {
@@ -164,7 +168,7 @@ namespace MVCMongo.Controllers
 
             Uri urltoString = new Uri(url);
             var t = urltoString.AbsolutePath.Split('/');
-            if (t.Count() > 2)
+            if (t.Count() > 2 || t[1].Length > 0 || !UtilityService.IsPublicWebAddress(url))
             {
                 ModelState.AddModelError("", "Needed only Valid HostName");
                 return View("SubmitUrl");
@@ -174,14 +178,13 @@ namespace MVCMongo.Controllers
             UrlInfoViewModel obj = new UrlInfoViewModel();
             var request = (HttpWebRequest)WebRequest.Create(new Uri(url));
             request.Method = "GET";
-            // Get the response.
-            var response = (HttpWebResponse)request.GetResponse();
-
-            // Get the response stream.
-            var reader = new StreamReader(response.GetResponseStream());
-
-            string s = reader.ReadToEnd();
-            response.Close();
+            // Get the response and its stream.
+            string s;
+            using (var response = (HttpWebResponse)request.GetResponse())
+            using (var reader = new StreamReader(response.GetResponseStream()))
+            {
+                s = reader.ReadToEnd();
+            }
             var doc = new HtmlDocument();
             doc.LoadHtml(s);
 
@@ -191,7 +194,7 @@ namespace MVCMongo.Controllers
                                                               &&
                                                               x.Attributes["name"] != null
                                                               && x.Attributes["name"].Value.ToLower() == "description")
-                                                              .Select(x => x.Attributes["content"].Value).FirstOrDefault();
+                                                              .Select(x => x.GetAttributeValue("content", null)).FirstOrDefault();
             var imgsrc = doc.DocumentNode.Descendants().Where(x => x.Name.ToLower() == "img" && x.Attributes["src"] != null)
                                                   .Select(x => x.Attributes["src"].Value).ToList<string>();
 
@@ -255,7 +258,7 @@ namespace MVCMongo.Controllers
             }
 
 
-            feedPostid = feedPostid + 1;
+            feedPostid = feedPostRepo.NextId(feedPostid);
 
             FeedPost objFeedPost = new FeedPost();
             objFeedPost.Tags = model.Tag;
@@ -274,12 +277,12 @@ namespace MVCMongo.Controllers
                 {
                     System.IO.Directory.CreateDirectory(directoryPath);
                 }
-                string urlLocation = AppDomain.CurrentDomain.BaseDirectory + "Content\\FeedImages\\" + UtilityService.RemoveSpecialCharacters(objFeedPost.Title) + ".jpg";
+                string urlLocation = AppDomain.CurrentDomain.BaseDirectory + "Content\\FeedImages\\" + objFeedPost.FeedPostId + "-" + UtilityService.RemoveSpecialCharacters(objFeedPost.Title) + ".jpg";
 
                 bool isDownloadSuccessed = UtilityService.DownloadImageFromUrl(model.ImageURl, urlLocation);
                 if (isDownloadSuccessed)
                 {
-                    objFeedPost.ImageURL1 = UtilityService.RemoveSpecialCharacters(objFeedPost.Title) + ".jpg";
+                    objFeedPost.ImageURL1 = objFeedPost.FeedPostId + "-" + UtilityService.RemoveSpecialCharacters(objFeedPost.Title) + ".jpg";
                 }
                 else
                 {

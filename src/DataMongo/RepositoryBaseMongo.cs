@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Concurrent;
 using System.Configuration;
 using System.Linq;
 using MongoDB.Bson;
@@ -13,6 +15,7 @@ namespace DataMongo
     /// </summary>
     public class RepositoryBaseMongo
     {
+        private static readonly ConcurrentDictionary<string, int> lastIds = new ConcurrentDictionary<string, int>();
         private readonly string collectionName;
         private readonly IMongoDatabase database;
 
@@ -51,6 +54,15 @@ namespace DataMongo
             {
                 Collection<T>().ReplaceOne(Builders<T>.Filter.Eq("_id", id), entity, new ReplaceOptions { IsUpsert = true });
             }
+        }
+
+        /// <summary>
+        /// The id that follows both the largest id read from the collection and every id given out
+        /// for it before, so that two requests that read the same largest id get different ones.
+        /// </summary>
+        public int NextId(int largestId)
+        {
+            return lastIds.AddOrUpdate(this.collectionName, largestId + 1, (name, last) => Math.Max(last, largestId) + 1);
         }
 
         public void Delete<T>(ObjectId id)
