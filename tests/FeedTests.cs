@@ -12,7 +12,7 @@ namespace MVCMongo.Tests
         public static int SubmitStory(Browser browser, string title, int categoryId, string url = "http://127.0.0.1/story")
         {
             string page = browser.Post("/Submit/SubmitUrlPost", "Url", url, "Title", title, "Description", title + " in short", "CategoryId", categoryId.ToString(), "Tag", "science");
-            return int.Parse(Regex.Match(page, "href=\"/Feed/(\\d+)/").Groups[1].Value);
+            return int.Parse(SubmitTests.FeedId(page));
         }
 
         [Fact]

@@ -64,7 +64,10 @@ namespace MVCMongo.Tests
             Assert.Contains("Reef atlas mapped", browser.Get("/Profile/MyStories"));
         }
 
-        private static string FeedId(string page)
+        /// <summary>
+        /// The FeedPostId that a page's first feed link names.
+        /// </summary>
+        public static string FeedId(string page)
         {
             return Regex.Match(page, "href=\"/Feed/(\\d+)/").Groups[1].Value;
         }
