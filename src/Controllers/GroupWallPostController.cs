@@ -48,7 +48,7 @@ namespace MVCMongo.Controllers
 
             if (postViewModel.Source == "s")
             {
-                var feedSourceDetailemo = new RepositoryBaseMongo("FeedSourceDetail");
+                var feedSourceDetailRepo = new RepositoryBaseMongo("FeedSourceDetail");
                 var obj = new MVCMongo.Entities.FeedSourceDetail();
                 obj.UserPostId = postId;
                 obj.Body = postViewModel.FeedSourceDetail.Body;
@@ -69,7 +69,7 @@ namespace MVCMongo.Controllers
                     obj.ImageUrl = postId + "-" + UtilityService.RemoveSpecialCharacters(postViewModel.FeedSourceDetail.Title) + ".jpg";
                 }
                 obj.Embed = postViewModel.FeedSourceDetail.Embed;
-                feedSourceDetailemo.InsertOrUpdate<MVCMongo.Entities.FeedSourceDetail>(obj);
+                feedSourceDetailRepo.InsertOrUpdate<MVCMongo.Entities.FeedSourceDetail>(obj);
             }
 
             var postrecord = new

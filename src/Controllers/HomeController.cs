@@ -199,13 +199,13 @@ namespace MVCMongo.Controllers
             var repository = new RepositoryBaseMongo("FeedPost");
             var feedCollection = repository.GetAll<FeedPost>().Where(f => f.CategoryId == id).ToList();
 
-            var repsource = new RepositoryBaseMongo("Category");
-            var sourceCollection = repsource.GetAll<Category>().Where(f => f.CategoryId == id).ToList();
+            var repcategory = new RepositoryBaseMongo("Category");
+            var categoryCollection = repcategory.GetAll<Category>().Where(f => f.CategoryId == id).ToList();
 
             Category sc = new Category();
-            if (sourceCollection.Count > 0)
+            if (categoryCollection.Count > 0)
             {
-                sc = sourceCollection[0];
+                sc = categoryCollection[0];
             }
 
             ViewBag.SourceName = sc.ShortDescription;

@@ -273,15 +273,15 @@ namespace MVCMongo.Controllers
         [HttpPost]
         public ActionResult StatusPost(string post)
         {
-            RepositoryBaseMongo friendList = new RepositoryBaseMongo("Status");
-            List<Status> statuses = friendList.GetAll<Status>().ToList();
+            RepositoryBaseMongo repositoryBaseStatus = new RepositoryBaseMongo("Status");
+            List<Status> statuses = repositoryBaseStatus.GetAll<Status>().ToList();
             int maxId = 0;
             if (statuses.Any())
             {
                 maxId = statuses.Max(x => x.StatusId);
             }
 
-            maxId = friendList.NextId(maxId);
+            maxId = repositoryBaseStatus.NextId(maxId);
             Status status = new Status
                 {
                     CreatedDate = DateTime.UtcNow,
@@ -289,7 +289,7 @@ namespace MVCMongo.Controllers
                     StatusText = post,
                     UserId = this.userId
                 };
-            friendList.InsertOrUpdate(status);
+            repositoryBaseStatus.InsertOrUpdate(status);
             return this.RedirectToAction("Index");
         }
 
