@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Web;
 using System.Web.Mvc;
 
@@ -116,7 +117,7 @@ namespace MVCMongo.Controllers
             var edit = albumDb.GetAll<Album>().Where(f => f.AlbumId == album.AlbumId).ToList();
             if (edit.Any(x => x.UserId != userId))
             {
-                return new HttpStatusCodeResult(403);
+                return new HttpStatusCodeResult(HttpStatusCode.Forbidden);
             }
 
             Album album1 = new Album();

@@ -9,6 +9,7 @@ using MVCMongo.ViewModel;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using System.Web;
 using System.Web.Mvc;
 using WebMatrix.WebData;
@@ -176,7 +177,7 @@ namespace MVCMongo.Controllers
         {
             if (!UtilityService.IsGroupAdmin(group.GroupId))
             {
-                return new HttpStatusCodeResult(403);
+                return new HttpStatusCodeResult(HttpStatusCode.Forbidden);
             }
             if (ModelState.IsValid)
             {
@@ -217,7 +218,7 @@ namespace MVCMongo.Controllers
         {
             if (!UtilityService.IsGroupAdmin(Id))
             {
-                return new HttpStatusCodeResult(403);
+                return new HttpStatusCodeResult(HttpStatusCode.Forbidden);
             }
             RepositoryBaseMongo repostiory = new RepositoryBaseMongo("Group");
             List<Group> Grouplist = repostiory.GetAll<Group>().Where(f => f.GroupId == Id).ToList();
